@@ -1,5 +1,3 @@
-using MembershipPortal.Domain.Identity;
-
 namespace MembershipPortal.Application.DTOs;
 
 /// <summary>

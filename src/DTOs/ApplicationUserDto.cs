@@ -1,5 +1,3 @@
-using MembershipPortal.Shared.DTOs;
-
 namespace MembershipPortal.Application.DTOs;
 
 /// <summary>

@@ -1,0 +1,7 @@
+namespace MembershipPortal.Shared.Enums;
+
+public enum CommunicationAddressType
+{
+    Residence = 0,
+    Office = 1
+}

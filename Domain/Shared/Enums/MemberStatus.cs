@@ -1,0 +1,7 @@
+namespace MembershipPortal.Shared.Enums;
+
+public enum MemberStatus
+{
+    Inactive = 0,
+    Active = 1
+}

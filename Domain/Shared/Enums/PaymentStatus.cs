@@ -1,0 +1,8 @@
+namespace MembershipPortal.Shared.Enums;
+
+public enum PaymentStatus
+{
+    Pending,
+    Approved,
+    Rejected
+}
