@@ -28,8 +28,8 @@ public static class PaymentTransactionExtensions
     );
 
     /// <summary>
-    /// PaymentReceipt must also be loaded, because it is read without a null check. ReceiptNo
-    /// becomes a string. This shape omits RenewalId.
+    /// PaymentReceipt must also be loaded; a payment with no receipt yet gets null receipt fields.
+    /// ReceiptNo becomes a string. This shape omits RenewalId.
     /// </summary>
     public static PaymentTransactionDetailDto ToDetailDto(this PaymentTransaction paymentTransaction) => new(
         paymentTransaction.Id,
@@ -45,9 +45,9 @@ public static class PaymentTransactionExtensions
             : paymentTransaction.ApprovedBy.Name,
         paymentTransaction.RejectionReason,
         paymentTransaction.ProcessedBy.Name,
-        paymentTransaction.PaymentReceipt.ReceiptNo
+        paymentTransaction.PaymentReceipt?.ReceiptNo
             .ToString(),
-        paymentTransaction.PaymentReceipt.ReceiptGeneratedAt,
-        paymentTransaction.PaymentReceipt.ReceiptUrl
+        paymentTransaction.PaymentReceipt?.ReceiptGeneratedAt,
+        paymentTransaction.PaymentReceipt?.ReceiptUrl
     );
 }
