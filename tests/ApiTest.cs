@@ -76,7 +76,7 @@ public abstract class ApiTest(ApiFactory factory)
     protected static CreateMemberDto NewMember(MembershipTypeDto type, SquadDetailDto squad, string fullName = "Member",
         CreatePaymentTransactionDto? payment = null) =>
         new("", fullName, "O+", type.Id, squad.Locations[0].Id, "9000000000", null, "member@example.com", "Office Road", "560001",
-            "Home Street", "560002", null, MemberStatus.Active, true, new DateTime(2024, 1, 15), new DateTime(2027, 3, 31), null, null,
+            "Home Street", "560002", null, MemberStatus.Active, true, new DateTime(2024, 1, 15), new DateTime(2099, 3, 31), null, null,
             CommunicationAddressType.Residence, payment);
 
     protected static CreatePaymentTransactionDto Payment(decimal amount = 500m) => new(amount, "Cash", null, "REF-1", null);
