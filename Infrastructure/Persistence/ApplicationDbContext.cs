@@ -42,7 +42,6 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
             b.HasOne(ur => ur.Role).WithMany().HasForeignKey(ur => ur.RoleId);
         });
 
-        builder.Entity<ApplicationPermission>().HasIndex(p => p.Name).IsUnique();
         builder.Entity<ApplicationRolePermission>().HasOne<ApplicationRole>().WithMany().HasForeignKey(rp => rp.RoleId);
 
         builder.Entity<Organization>().HasIndex(o => o.Code).IsUnique();

@@ -12,8 +12,6 @@ namespace MembershipPortal.Infrastructure.Persistence;
 /// </summary>
 public static class DatabaseInitializer
 {
-    public const string AdminRole = "Admin";
-
     public static readonly string[] PermissionNames =
         ["Users", "Roles", "Organizations", "MembershipTypes", "Squads", "Members", "Renewals", "Payments"];
 
@@ -27,7 +25,7 @@ public static class DatabaseInitializer
             return;
 
         var permissions = PermissionNames.Select(name => new ApplicationPermission(name, $"Access to {name}")).ToList();
-        var role = new ApplicationRole(AdminRole, "Holds every permission");
+        var role = new ApplicationRole("Admin", "Holds every permission");
         context.Permissions.AddRange(permissions);
         context.Roles.Add(role);
         context.RolePermissions.AddRange(permissions.Select(p => new ApplicationRolePermission(role.Id, p.Id)));
