@@ -24,7 +24,7 @@ public class Repository<TEntity, TKey> : IRepository<TEntity, TKey> where TEntit
         (await DbSet.FindAsync([id], cancellationToken))!;
 
     public async Task<TEntity> GetByIdWithIncludesAsync(TKey id, params Expression<Func<TEntity, object>>[] includes) =>
-        (await Include(includes).FirstOrDefaultAsync(HasId(id)))!;
+        (await Include(includes).FirstOrDefaultAsync(e => EF.Property<TKey>(e, "Id")!.Equals(id)))!;
 
     public async Task<IEnumerable<TEntity>> GetAllAsync(CancellationToken cancellationToken = default) =>
         await DbSet.ToListAsync(cancellationToken);
@@ -125,11 +125,4 @@ public class Repository<TEntity, TKey> : IRepository<TEntity, TKey> where TEntit
 
     protected static Guid? SquadFilter(QueryParameters parameters, Guid? squadId) =>
         squadId ?? (parameters.Filters.TryGetValue("squadId", out var value) ? Guid.Parse(value) : null);
-
-    private static Expression<Func<TEntity, bool>> HasId(TKey id)
-    {
-        var entity = Expression.Parameter(typeof(TEntity), "e");
-        Expression<Func<TKey>> value = () => id;
-        return Expression.Lambda<Func<TEntity, bool>>(Expression.Equal(Expression.Property(entity, "Id"), value.Body), entity);
-    }
 }
