@@ -35,6 +35,11 @@ public class RenewalTests(ApiFactory factory) : ApiTest(factory)
         Assert.Equal([created.Id], (await GetAsync<PagedResult<MembershipRenewalDto>>(admin, $"/api/renewals/pending?squadId={squad.Id}")).Items.Select(r => r.Id));
         Assert.Equal(created.NewExpiryDate, (await GetAsync<MembershipRenewalDto>(admin, $"/api/renewals/{created.Id}")).NewExpiryDate);
 
+        var otherPayment = (await PostAsync<MembershipRenewalDto>(admin, "/api/renewals", NewRenewal((await CreateMemberAsync(admin)).Member))).PaymentTransaction!;
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PutAsJsonAsync($"/api/renewals/{created.Id}", new UpdateMembershipRenewalDto(null, null,
+            new UpdatePaymentTransactionDto(otherPayment.Id, 1m, "Card", null, "", "")))).StatusCode);
+        Assert.Equal(400m, (await GetAsync<PaymentTransactionDetailDto>(admin, $"/api/payments/{otherPayment.Id}")).Amount);
+
         var updated = await PutAsync<MembershipRenewalDto>(admin, $"/api/renewals/{created.Id}", new UpdateMembershipRenewalDto(null,
             new DateTime(2100, 6, 30), new UpdatePaymentTransactionDto(created.PaymentTransaction.Id, 650m, "Card", null, "REF-9", "")));
         Assert.Equal((new DateTime(2100, 6, 30), 650m, created.PaymentTransaction.Id),

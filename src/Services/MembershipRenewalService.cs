@@ -100,6 +100,7 @@ public class MembershipRenewalService : IMembershipRenewalService
 
             if (request.PaymentTransaction.Id.HasValue)
             {
+                if (request.PaymentTransaction.Id != renewal.PaymentTransaction.Id) throw new InvalidOperationException("Renewal payment not found.");
                 await _paymentTransactionService.UpdateAsync(request.PaymentTransaction.Id.Value, request.PaymentTransaction);
             }
         }
@@ -178,9 +179,8 @@ public class MembershipRenewalService : IMembershipRenewalService
 
     public async Task<PagedResult<MembershipRenewalDto>> GetPendingRenewalsAsync(QueryParameters filter)
     {
-        // Add throws if the caller already supplied a "status" filter, unlike the indexer
-        // assignment used for label printing.
-        filter.Filters.Add("status", "Pending");
+        // The indexer replaces any "status" filter the caller supplied, as label printing does.
+        filter.Filters["status"] = "Pending";
         var paged = await _repository.GetMembershipRenewalsPagedAsync(filter);
 
         return paged.Map(m => m.ToDto());
