@@ -38,7 +38,8 @@ public class ExcelService : IExcelService
             .ToDictionary(c => c.GetString().Trim(), c => c.Address.ColumnNumber, StringComparer.OrdinalIgnoreCase);
 
         var membershipTypes = (await _membershipTypeRepository.GetAllAsync()).ToList();
-        var squadLocations = (await _squadLocationRepository.GetAllWithIncludesAsync(l => l.Organization)).ToList();
+        var squadLocations = (await _squadLocationRepository.GetAllWithIncludesAsync(l => l.Organization))
+            .Select(l => l.ToSquadLocationListDto()).ToList();
 
         var rows = sheet.RowsUsed().Where(r => r.RowNumber() > 1).ToList();
         var errors = new List<string>();
@@ -91,7 +92,7 @@ public class ExcelService : IExcelService
     }
 
     private static CreateMemberDto ToCreateMemberDto(Func<string, string?> read, List<MembershipType> membershipTypes,
-        List<SquadLocation> squadLocations)
+        List<SquadLocationListDto> squadLocations)
     {
         var fullName = read(nameof(MemberExcelExportDto.FullName))
             ?? throw new InvalidOperationException("Full name is required.");
@@ -104,7 +105,7 @@ public class ExcelService : IExcelService
 
         var locationName = read(nameof(MemberExcelExportDto.SquadLocationName));
         var squadLocation = squadLocations.FirstOrDefault(l =>
-                string.Equals(l.Organization.Name + " - " + l.BranchName, locationName, StringComparison.OrdinalIgnoreCase))
+                string.Equals(l.DisplayName, locationName, StringComparison.OrdinalIgnoreCase))
             ?? throw new InvalidOperationException($"Squad location '{locationName}' not found.");
 
         var dateJoined = read(nameof(MemberExcelExportDto.DateJoined))
@@ -117,7 +118,7 @@ public class ExcelService : IExcelService
             fullName,
             read(nameof(MemberExcelExportDto.BloodGroup)),
             membershipType.Id,
-            squadLocation.Id,
+            squadLocation.SquadLocationId,
             read(nameof(MemberExcelExportDto.MobileNo)) ?? string.Empty,
             read(nameof(MemberExcelExportDto.WhatsappNo)),
             read(nameof(MemberExcelExportDto.Email)),
