@@ -43,8 +43,7 @@ public static class MemberExtensions
         member.ExpiryDate,
         member.PhotoUrl,
         member.Remarks,
-        member.PaymentTransactions.FirstOrDefault(pt => pt.Status == Shared.Enums.PaymentStatus.Pending && pt.RenewalId == null)?.ToDto() ??
-        null,
+        member.PaymentTransactions.FirstOrDefault(pt => pt.Status == Shared.Enums.PaymentStatus.Pending && pt.RenewalId == null)?.ToDto(),
         member.RenewalStatus,
         member.Renewals.FirstOrDefault(rn => rn.PaymentTransaction.Status == Shared.Enums.PaymentStatus.Pending)?.Id,
         member.AddressType

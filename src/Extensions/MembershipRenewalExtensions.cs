@@ -9,16 +9,16 @@ public static class MembershipRenewalExtensions
     /// Member.SquadLocation.Squad must be loaded. PaymentTransaction must not be null: the !
     /// operator only silences the warning, and a null would throw inside ToDto.
     /// </summary>
-    public static MembershipRenewalDto ToDto(this MembershipRenewal membershipRenewals) => new(
-        membershipRenewals.Id,
-        membershipRenewals.MemberId,
-        membershipRenewals.Member.MembershipTypeId,
-        membershipRenewals.Member.MemberNo,
-        membershipRenewals.Member.SquadLocation.Squad.Code,
-        membershipRenewals.Member.FullName,
-        membershipRenewals.RenewalDate,
-        membershipRenewals.PreviousExpiryDate,
-        membershipRenewals.NewExpiryDate,
-        membershipRenewals.PaymentTransaction!.ToDto()
+    public static MembershipRenewalDto ToDto(this MembershipRenewal membershipRenewal) => new(
+        membershipRenewal.Id,
+        membershipRenewal.MemberId,
+        membershipRenewal.Member.MembershipTypeId,
+        membershipRenewal.Member.MemberNo,
+        membershipRenewal.Member.SquadLocation.Squad.Code,
+        membershipRenewal.Member.FullName,
+        membershipRenewal.RenewalDate,
+        membershipRenewal.PreviousExpiryDate,
+        membershipRenewal.NewExpiryDate,
+        membershipRenewal.PaymentTransaction!.ToDto()
     );
 }
