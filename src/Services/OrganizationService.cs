@@ -24,21 +24,18 @@ public class OrganizationService : IOrganizationService
         _unitOfWork = unitOfWork;
     }
 
-    // Returns PagedResult<OrganizationDto>.
     public async Task<PagedResult<OrganizationDto>> GetAllOrganizationsAsync(QueryParameters request)
     {
         var pagedOrganizations = await _repository.GetPagedAsync(request);
         return pagedOrganizations.Map(o => o.ToDto());
     }
 
-    // Takes int ID.
     public async Task<OrganizationDto?> GetOrganizationByIdAsync(int id)
     {
         var organization = await _repository.GetByIdAsync(id);
         return organization?.ToDto();
     }
 
-    // Takes CreateOrganizationDto.
     public async Task<OrganizationDto> CreateOrganizationAsync(CreateOrganizationDto dto)
     {
         // Codes compare case-insensitively, so "ABC" and "abc" count as duplicates; the check runs
@@ -63,7 +60,6 @@ public class OrganizationService : IOrganizationService
         return organization.ToDto();
     }
 
-    // Takes int ID and UpdateOrganizationDto.
     public async Task<OrganizationDto> UpdateOrganizationAsync(int id, UpdateOrganizationDto dto)
     {
         var organization = await _repository.GetByIdAsync(id);

@@ -26,7 +26,6 @@ public class PaymentTransactionService : IPaymentTransactionService
         _unitOfWork = unitOfWork;
     }
 
-    // Returns PaymentTransactionDetailDto?.
     public async Task<PaymentTransactionDetailDto?> GetByIdAsync(Guid id)
     {
         var payment = await _paymentRepository.GetByIdAsync(id);
@@ -34,8 +33,6 @@ public class PaymentTransactionService : IPaymentTransactionService
         return payment?.ToDetailDto();
     }
 
-    // Takes (Guid memberId, Guid? renewalId, CreatePaymentTransactionDto request, Guid processedById).
-    // Returns the DTO.
     public async Task<PaymentTransactionDto> CreateAsync(Guid memberId, Guid? renewalId, CreatePaymentTransactionDto request, Guid processedById)
     {
         var paymentTransaction = new PaymentTransaction(
@@ -69,8 +66,6 @@ public class PaymentTransactionService : IPaymentTransactionService
         return paymentTransaction.ToDto();
     }
 
-    // Takes (Guid id, UpdatePaymentTransactionDto dto).
-    // Returns the DTO.
     public async Task<PaymentTransactionDto> UpdateAsync(
         Guid id,
         UpdatePaymentTransactionDto dto)
@@ -97,7 +92,6 @@ public class PaymentTransactionService : IPaymentTransactionService
         return paymentTransaction.ToDto();
     }
 
-    // Takes (Guid id, Guid approvedById).
     public async Task ApproveAsync(Guid id, Guid approvedById)
     {
         var paymentTransaction = await _paymentRepository.GetByIdAsync(id);
@@ -115,7 +109,6 @@ public class PaymentTransactionService : IPaymentTransactionService
         await _unitOfWork.SaveChangesAsync();
     }
 
-    // Takes (Guid id, string reason).
     public async Task RejectAsync(Guid id, string reason)
     {
         var paymentTransaction = await _paymentRepository.GetByIdAsync(id);
@@ -130,7 +123,7 @@ public class PaymentTransactionService : IPaymentTransactionService
         await _unitOfWork.SaveChangesAsync();
     }
 
-    // Takes a Guid id. Returns true if payment was deleted, else throws an exception.
+    // Returns true if the payment was deleted, else throws an exception.
     public async Task<bool> DeleteAsync(Guid id)
     {
         var paymentTransaction = await _paymentRepository.GetByIdAsync(id);
