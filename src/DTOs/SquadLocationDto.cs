@@ -53,8 +53,8 @@ public class SquadLocationListDto
     /// cleanly in a dropdown.
     /// </summary>
     public string DisplayName { get; set; } = string.Empty; // Combined name for display
-    public string SquadCode { get; set; } = string.Empty; // Organization.OrganizationCode
-    public string SquadName { get; set; } = string.Empty; // Organization.OrganizationName
+    public string SquadCode { get; set; } = string.Empty; // Organization.Code
+    public string SquadName { get; set; } = string.Empty; // Organization.Name
     public string OrganizationCode { get; set; } = string.Empty;
     public string OrganizationName { get; set; } = string.Empty;
     public string BranchName { get; set; } = string.Empty;
