@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using MembershipPortal.Application.DTOs;
 using MembershipPortal.Domain.Common.Models;
+using MembershipPortal.Infrastructure.Persistence;
 
 namespace MembershipPortal.Tests;
 
@@ -42,7 +43,7 @@ public class AccountTests(ApiFactory factory) : ApiTest(factory)
     public async Task Roles_carry_their_permissions_through_create_update_and_delete()
     {
         var admin = await AdminAsync();
-        Assert.Equal(8, (await GetAsync<List<ApplicationPermissionDto>>(admin, "/api/permissions")).Count);
+        Assert.Equal(DatabaseInitializer.PermissionNames.Length, (await GetAsync<List<ApplicationPermissionDto>>(admin, "/api/permissions")).Count);
 
         var id = await CreateRoleAsync(admin, "Organizations", "Payments");
         var role = await GetAsync<ApplicationRoleWithPermissionDto>(admin, $"/api/roles/{id}");

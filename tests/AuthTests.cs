@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Web;
 using MembershipPortal.Application.DTOs;
+using MembershipPortal.Infrastructure.Persistence;
 
 namespace MembershipPortal.Tests;
 
@@ -41,7 +42,7 @@ public class AuthTests(ApiFactory factory) : ApiTest(factory)
 
         Assert.Equal(Configuration["AdminUser:Email"], me.Email);
         Assert.Equal(["Admin"], me.Roles);
-        Assert.Equal(8, me.Permissions.Count);
+        Assert.Equal(DatabaseInitializer.PermissionNames.Length, me.Permissions.Count);
         Assert.Contains("Renewals", me.Permissions);
     }
 
